@@ -292,7 +292,7 @@ namespace Scenes
             {
                 UserProfile.currentUser.supervisorHasQuit = true;
                 UnityEngine.SceneManagement.SceneManager.LoadScene("Login");
-
+                return;
             }
                 
 

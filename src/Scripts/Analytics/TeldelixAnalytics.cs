@@ -7,7 +7,6 @@ using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Networking;
 using Utility;
-using Vehicles;
 
 namespace Systems.Analytics
 {

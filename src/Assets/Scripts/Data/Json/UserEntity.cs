@@ -1026,7 +1026,7 @@ namespace Data.Json
                 {
                     if (TimeSpan.TryParse(snapshot.attime, out time))
                     {
-                        snapshot.ConsolidatedDateTime = snapshot.date + time;
+                        snapshot.ConsolidatedDateTime = snapshot.date.Date + time;
                     }
                     else
                     {

@@ -6,7 +6,6 @@ using Data.Json;
 using Data.User;
 using Data.Web;
 using Data.Web.CommonRequests;
-using UserInterface.Aircraft.Inventory;
 
 namespace UserInterface.Dialogs
 {

@@ -1,0 +1,8 @@
+namespace Data.Json
+{
+    public enum FacilityLayout
+    {
+        Hangar = 0,
+        Ramp = 1
+    }
+}

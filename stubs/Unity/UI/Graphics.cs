@@ -1,0 +1,68 @@
+// Stand-in for UnityEngine.UI.Graphic, MaskableGraphic, Text, Image and UnityEngine.FontStyle, TextAnchor (Unity UI, not available here): state only, no rendering.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+    public enum FontStyle
+    {
+        Normal = 0,
+        Bold = 1,
+        Italic = 2,
+        BoldAndItalic = 3
+    }
+
+    public enum TextAnchor
+    {
+        UpperLeft = 0,
+        UpperCenter = 1,
+        UpperRight = 2,
+        MiddleLeft = 3,
+        MiddleCenter = 4,
+        MiddleRight = 5,
+        LowerLeft = 6,
+        LowerCenter = 7,
+        LowerRight = 8
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public abstract class Graphic : UIBehaviour
+    {
+        [field: SerializeField] public virtual Color color { get; set; } = Color.white;
+
+        public RectTransform rectTransform => transform as RectTransform;
+    }
+
+    public abstract class MaskableGraphic : Graphic
+    {
+    }
+
+    public class Text : MaskableGraphic
+    {
+        [SerializeField] private string m_Text = "";
+
+        public virtual string text
+        {
+            get => m_Text;
+            set => m_Text = value ?? "";
+        }
+
+        [field: SerializeField] public int fontSize { get; set; } = 14;
+        [field: SerializeField] public FontStyle fontStyle { get; set; } = FontStyle.Normal;
+        [field: SerializeField] public TextAnchor alignment { get; set; } = TextAnchor.UpperLeft;
+    }
+
+    public class Image : MaskableGraphic
+    {
+        [SerializeField] private float m_FillAmount = 1.0f;
+
+        [field: SerializeField] public Sprite sprite { get; set; }
+
+        public float fillAmount
+        {
+            get => m_FillAmount;
+            set => m_FillAmount = Mathf.Clamp01(value);
+        }
+    }
+}
