@@ -902,7 +902,8 @@ namespace Data.Json
             {
                 SetSnapshot(newDateOutDate, dateOutSnapshot.FacilityID, dateOutSnapshot.Position, dateOutSnapshot.Rotation, null, newDateOutDate, ExitFacilityActionType, true);
                 UnityEngine.Debug.Log($"Updating snapshotout {newDateOutDate.ToString()}");
-                RemoveSnapshot(dateOutSnapshot);
+                if (dateOutSnapshot.date != newDateOutDate)
+                    RemoveSnapshot(dateOutSnapshot);
             }
             else
             {
@@ -923,7 +924,7 @@ namespace Data.Json
             }
             else if (newDateOutDate > dateOutSnapshotDate)
             {
-                for (int start = GetSnapshotIndex(dateOutSnapshotDate), i = GetSnapshotIndex(newDOS.date) - 1; i >= start; i--)
+                for (int start = m_Snapshots.FindIndex(snapshot => snapshot.date > dateOutSnapshotDate), i = GetSnapshotIndex(newDOS.date) - 1; i >= start; i--)
                 {
                     if (m_Snapshots[i].FacilityID != referenceSnapshot.FacilityID)
                         RemoveSnapshot(m_Snapshots[i]);
