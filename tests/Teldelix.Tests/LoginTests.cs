@@ -19,16 +19,9 @@ namespace Teldelix.Tests
 
         private static bool InMainMenu() => TestWorld.Find<MainMenuController>() != null;
 
-        // The first start goes through the Splash scene, as the Player's does
-        private static void OpenLogin(TestWorld world)
-        {
-            world.LoadScene(Engine.roots.Any(root => root.name == "DebugConsole") ? "Login" : "Splash");
-            world.WaitUntil(() => TestWorld.Find<LoginController>() != null);
-        }
-
         private static void StartLogin(TestWorld world, string name)
         {
-            OpenLogin(world);
+            world.Start();
             world.Run("set UserName " + name, "set Password secret", "click Login");
         }
 
@@ -37,7 +30,7 @@ namespace Teldelix.Tests
         {
             using (TestWorld world = new TestWorld())
             {
-                OpenLogin(world);
+                world.Start();
                 world.Run("set UserName pilot", "set Password secret", "set RememberUserName on", "click Login");
                 world.WaitUntil(() => TestWorld.Find<ProgressDialog>() != null);
                 world.WaitUntil(InMainMenu);
@@ -50,16 +43,16 @@ namespace Teldelix.Tests
 
                 // A `_name_` logs in against the development host; the cached images are not fetched again
                 Environment.SetEnvironmentVariable("TELDELIX_WEB_HOST", "http://localhost:1/");
-                OpenLogin(world);
+                world.Start();
                 Assert.Equal("pilot", Input("UserName").text);
                 world.Run("set UserName _pilot_", "set Password secret", "click Login");
                 world.WaitUntil(InMainMenu);
                 Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(image));
 
-                OpenLogin(world);
+                world.Start();
                 Assert.Equal("_pilot_", Input("UserName").text);
                 world.Run("set RememberUserName off");
-                OpenLogin(world);
+                world.Start();
                 Assert.Equal("", Input("UserName").text);
             }
         }
@@ -69,7 +62,7 @@ namespace Teldelix.Tests
         {
             using (TestWorld world = new TestWorld())
             {
-                OpenLogin(world);
+                world.Start();
                 LoginController login = TestWorld.Find<LoginController>();
                 (string name, string password, string message, Action before)[] cases =
                 {
@@ -100,12 +93,12 @@ namespace Teldelix.Tests
             using (TestWorld world = new TestWorld())
             {
                 AppConstants.rememberLoginCredentials = true;
-                OpenLogin(world);
+                world.Start();
                 world.LogIn();
                 Assert.True(UserProfile.GetSavedLoginCredentials(out _, out string firstToken, out _));
 
                 // The next start logs in with the token, without the form
-                OpenLogin(world);
+                world.Start();
                 Assert.Null(GameObject.Find("LoginForm"));
                 world.WaitUntil(InMainMenu);
                 UserProfile.GetSavedLoginCredentials(out _, out string token, out _);
@@ -114,7 +107,7 @@ namespace Teldelix.Tests
                 bool loggedOut = false;
                 user.RequestLogOut(() => loggedOut = true);
                 world.WaitUntil(() => loggedOut);
-                OpenLogin(world);
+                world.Start();
                 world.WaitUntil(() => TestWorld.Find<InfoDialog>() != null);
                 Assert.NotNull(GameObject.Find("LoginForm"));
                 Assert.False(UserProfile.GetSavedLoginCredentials(out _, out _, out _));

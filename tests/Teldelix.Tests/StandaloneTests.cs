@@ -148,7 +148,7 @@ namespace Teldelix.Tests
         {
             using (TestWorld world = new TestWorld())
             {
-                world.LoadScene("Login");
+                world.Start();
                 Func<string, string> press = key =>
                 {
                     world.Run("key " + key);

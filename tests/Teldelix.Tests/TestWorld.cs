@@ -55,11 +55,20 @@ namespace Teldelix.Tests
         }
 
         /// <summary>
+        /// Starts from the Splash scene as the Player does (or, once its objects are kept, from Login), and waits for the Login scene
+        /// </summary>
+        public void Start()
+        {
+            LoadScene(Engine.roots.Any(root => root.name == "DebugConsole") ? "Login" : "Splash");
+            WaitUntil(() => Find<Scenes.LoginController>() != null);
+        }
+
+        /// <summary>
         /// Logs in from the Login scene as the Player would, and waits for the main menu
         /// </summary>
         public void LogIn(string userName = "pilot", string password = "secret")
         {
-            LoadScene("Login");
+            Start();
             Run("set UserName " + userName, "set Password " + password, "click Login");
             WaitUntil(() => Find<Scenes.MainMenuController>() != null);
         }

@@ -107,7 +107,7 @@ namespace Teldelix.Tests
 
                 // The login takes code 0 as a failed attempt
                 Environment.SetEnvironmentVariable("TELDELIX_WEB_HOST", replies.url);
-                world.LoadScene("Login");
+                world.Start();
                 world.Run("set UserName pilot", "set Password secret", "click Login");
                 world.WaitUntil(() => TestWorld.Find<InfoDialog>() != null);
                 Assert.Contains("JSON Code: 0", Message<InfoDialog>());
