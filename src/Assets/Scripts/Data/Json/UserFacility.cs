@@ -8,7 +8,8 @@ using UserInterface.Generic;
 namespace Data.Json
 {
     /// <summary>
-    /// A hangar or ramp that holds aircraft and obstacles. Its outline is its shape scaled by its dimensions, centred on 0
+    /// A hangar or ramp that holds aircraft and obstacles. Its outline is its shape scaled by its dimensions, from its
+    /// bottom left corner at 0, the origin of the positions of what it holds
     /// </summary>
     [Serializable]
     public class UserFacility : UserEntity
@@ -75,7 +76,7 @@ namespace Data.Json
             Vector2[] vertices = GetUnitVertices();
             Vector2[] scaled = new Vector2[vertices.Length];
             for (int i = 0; i < vertices.Length; i++)
-                scaled[i] = new Vector2(vertices[i].x * scale.x, vertices[i].y * scale.y);
+                scaled[i] = new Vector2((vertices[i].x + 0.5f) * scale.x, (vertices[i].y + 0.5f) * scale.y);
             return scaled;
         }
 

@@ -12,6 +12,7 @@ namespace UserInterface.Generic
         private List<ListBoxItem> m_Items = new List<ListBoxItem>();
 
         public event OnSelectedItemCallback onSelectedItemCB;
+        public event OnSelectedItemCallback onRightClickedItemCB;
 
         public ListBoxItem selectedItem { get; private set; }
 
@@ -46,6 +47,12 @@ namespace UserInterface.Generic
 
             selectedItem = item;
             onSelectedItemCB?.Invoke(item);
+        }
+
+        public void RightClickItem(ListBoxItem item)
+        {
+            if (m_Items.Contains(item))
+                onRightClickedItemCB?.Invoke(item);
         }
     }
 }

@@ -12,12 +12,14 @@ namespace UserInterface.Generic
 
         public void OnPointerClick(PointerEventData evData)
         {
-            if (evData.button != PointerEventData.InputButton.Left)
+            ListBox listBox = GetComponentInParent<ListBox>();
+            if (listBox == null)
                 return;
 
-            ListBox listBox = GetComponentInParent<ListBox>();
-            if (listBox != null)
+            if (evData.button == PointerEventData.InputButton.Left)
                 listBox.SelectItem(this);
+            else if (evData.button == PointerEventData.InputButton.Right)
+                listBox.RightClickItem(this);
         }
 
         public static ListBoxItem Create(GameObject prefab, string text)

@@ -36,6 +36,7 @@ namespace UserInterface.Tab
         private void Awake()
         {
             m_FacilitiesListBox.onSelectedItemCB += OnSelect_Facility;
+            m_FacilitiesListBox.onRightClickedItemCB += OnRightClick_Facility;
             m_Timeline.onDateChangedCB += OnDateChanged_Timeline;
             m_FacilityRenderer.gameObject.SetActive(false);
         }
@@ -103,6 +104,10 @@ namespace UserInterface.Tab
 
         private void OnDateChanged_Timeline(DateTime date)
         {
+            // Without Hangar4caster, snapshots are kept by the day (moves at its end), so a day is viewed at its end
+            if (!UserProfile.currentUser.HasPermission(UserPermission.Hangar4caster))
+                date = date.Date + new TimeSpan(23, 59, 0);
+
             m_SelectedDate = date;
             RefreshEntityViews();
 
@@ -206,14 +211,22 @@ namespace UserInterface.Tab
 
         public void OnClick_Efficiency()
         {
-            ListBoxItem item = m_FacilitiesListBox.selectedItem;
-            if (item == null)
+            OpenEfficiencyDialog(m_ViewedFacility);
+        }
+
+        private void OnRightClick_Facility(ListBoxItem item)
+        {
+            OpenEfficiencyDialog((UserFacility)item.userData);
+        }
+
+        private void OpenEfficiencyDialog(UserFacility userFacility)
+        {
+            if (userFacility == null)
                 return;
 
             if (m_EfficiencyDialog != null)
                 m_EfficiencyDialog.Close();
 
-            UserFacility userFacility = (UserFacility)item.userData;
             m_EfficiencyDialog = FacilityEfficiencyDialog.Create(userFacility, userFacility == m_ViewedFacility, m_SelectedDate);
             m_EfficiencyDialog.onSelectFacilityCB += OnSelectFacility_Efficiency;
         }
