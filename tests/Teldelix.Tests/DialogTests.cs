@@ -233,12 +233,12 @@ namespace Teldelix.Tests
                 Assert.Equal(0.5, (double)stored["rate"]);
                 Assert.False((bool)Stored(world, "preferences", 0)["facilitiesLocked"]);
 
-                // The East Ramp, still selected while the Main Hangar is shown: no door; Open shows it, an unparsable rate is not saved
+                // The East Ramp's list entry while the Main Hangar is shown: no door; Open shows it, an unparsable rate is not saved
                 world.Run("click \"East Ramp\"");
                 world.WaitUntil(() => GameObject.Find("MainHangar") != null);
                 world.Run("click MainHangar right", "click btnOpen");
                 world.WaitUntil(() => GameObject.Find("N172SP") != null);
-                world.Run("click btnEfficiency");
+                world.Run("click \"East Ramp\" right");
                 Assert.Equal("N/A", Text("InputDoorHeight"));
                 Assert.Equal("24", Text("InputObstacleRevenue"));
                 world.Run("set InputProjectedRate abc", "click btnOpen");
