@@ -87,17 +87,19 @@ namespace UnityEngine
             m_FrameDown.UnionWith(m_Held);
             m_FrameDown.ExceptWith(m_HeldLastFrame);
             m_FrameDown.UnionWith(m_Pressed);
+            m_FrameHeld.Clear();
+            m_FrameHeld.UnionWith(m_Held);
             m_FrameHeld.UnionWith(m_Pressed);
             m_Pressed.Clear();
         }
 
+        // A key pressed for one frame still reads as held until the next frame begins, so that the host's
+        // pointer events between frames see it (Ctrl+click)
         internal static void EndFrame()
         {
             m_HeldLastFrame.Clear();
             m_HeldLastFrame.UnionWith(m_Held);
             m_FrameDown.Clear();
-            m_FrameHeld.Clear();
-            m_FrameHeld.UnionWith(m_Held);
         }
 
         internal static void Clear()
