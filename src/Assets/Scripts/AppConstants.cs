@@ -2,7 +2,7 @@ using UnityEngine;
 
 public static class AppConstants
 {
-    private const string k_RememberLoginCredentialsKey = "RememberLoginCredentials";
+    private const string RememberLoginCredentialsKey = "RememberLoginCredentials";
 
     public const string errorPrefix = "Error\n\n";
     public const string infoPrefix = "Info\n\n";
@@ -20,10 +20,10 @@ public static class AppConstants
     // The "Remember Password" setting: when on, the session token is saved and used to log in automatically
     public static bool rememberLoginCredentials
     {
-        get { return PlayerPrefs.GetString(k_RememberLoginCredentialsKey) == "1"; }
+        get { return PlayerPrefs.GetString(RememberLoginCredentialsKey) == "1"; }
         set
         {
-            PlayerPrefs.SetString(k_RememberLoginCredentialsKey, value ? "1" : "0");
+            PlayerPrefs.SetString(RememberLoginCredentialsKey, value ? "1" : "0");
             PlayerPrefs.Save();
         }
     }

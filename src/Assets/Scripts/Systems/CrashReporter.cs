@@ -9,7 +9,7 @@ namespace Systems
     /// </summary>
     public static class CrashReporter
     {
-        private const string k_FileName = "crash_log.txt";
+        private const string CrashLogFileName = "crash_log.txt";
 
         private static bool m_IsInitialized;
 
@@ -30,7 +30,7 @@ namespace Systems
             string entry = $"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] {condition}{Environment.NewLine}{stackTrace}{Environment.NewLine}";
             try
             {
-                File.AppendAllText(Path.Combine(Application.persistentDataPath, k_FileName), entry);
+                File.AppendAllText(Path.Combine(Application.persistentDataPath, CrashLogFileName), entry);
             }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {

@@ -10,7 +10,7 @@ namespace Data.Json
     {
         public const string format = "yyyy-MM-dd HH:mm";
 
-        private static readonly string[] k_Formats = { format, "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd" };
+        private static readonly string[] Formats = { format, "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd" };
 
         public static DateTime? Parse(string text)
         {
@@ -18,7 +18,7 @@ namespace Data.Json
                 return null;
 
             DateTime result;
-            if (DateTime.TryParseExact(text.Trim(), k_Formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
+            if (DateTime.TryParseExact(text.Trim(), Formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
                 return result;
             return null;
         }

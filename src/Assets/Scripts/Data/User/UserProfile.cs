@@ -17,9 +17,9 @@ namespace Data.User
             Essential
         }
 
-        private const string k_SavedUserIDKey = "LoginCredentials_UserID";
-        private const string k_SavedSessionTokenKey = "LoginCredentials_SessionToken";
-        private const string k_SavedDevelopmentModeKey = "LoginCredentials_DevelopmentMode";
+        private const string SavedUserIDKey = "LoginCredentials_UserID";
+        private const string SavedSessionTokenKey = "LoginCredentials_SessionToken";
+        private const string SavedDevelopmentModeKey = "LoginCredentials_DevelopmentMode";
 
         private static readonly UserProfile m_CurrentUser = new UserProfile();
 
@@ -135,24 +135,24 @@ namespace Data.User
             if (!AppConstants.rememberLoginCredentials)
                 return;
 
-            PlayerPrefs.SetString(k_SavedUserIDKey, userID.ToString());
-            PlayerPrefs.SetString(k_SavedSessionTokenKey, sessionToken);
-            PlayerPrefs.SetString(k_SavedDevelopmentModeKey, WebConfig.isDevelopmentMode ? "1" : "0");
+            PlayerPrefs.SetString(SavedUserIDKey, userID.ToString());
+            PlayerPrefs.SetString(SavedSessionTokenKey, sessionToken);
+            PlayerPrefs.SetString(SavedDevelopmentModeKey, WebConfig.isDevelopmentMode ? "1" : "0");
             PlayerPrefs.Save();
         }
 
         public static bool GetSavedLoginCredentials(out uint userID, out string sessionToken, out bool isDevelopmentMode)
         {
-            sessionToken = PlayerPrefs.GetString(k_SavedSessionTokenKey);
-            isDevelopmentMode = PlayerPrefs.GetString(k_SavedDevelopmentModeKey) == "1";
-            return uint.TryParse(PlayerPrefs.GetString(k_SavedUserIDKey), out userID) && !string.IsNullOrEmpty(sessionToken);
+            sessionToken = PlayerPrefs.GetString(SavedSessionTokenKey);
+            isDevelopmentMode = PlayerPrefs.GetString(SavedDevelopmentModeKey) == "1";
+            return uint.TryParse(PlayerPrefs.GetString(SavedUserIDKey), out userID) && !string.IsNullOrEmpty(sessionToken);
         }
 
         public static void DeleteSavedLoginCredentials()
         {
-            PlayerPrefs.DeleteKey(k_SavedUserIDKey);
-            PlayerPrefs.DeleteKey(k_SavedSessionTokenKey);
-            PlayerPrefs.DeleteKey(k_SavedDevelopmentModeKey);
+            PlayerPrefs.DeleteKey(SavedUserIDKey);
+            PlayerPrefs.DeleteKey(SavedSessionTokenKey);
+            PlayerPrefs.DeleteKey(SavedDevelopmentModeKey);
             PlayerPrefs.Save();
         }
         #endregion
