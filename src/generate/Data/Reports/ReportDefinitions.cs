@@ -561,7 +561,7 @@ namespace Data.Reports
 											var prev = a.GetSnapshot(s.date.AddDays(-1));
 											if (prev.FacilityID > 0)
 											{
-												rows.Add(new MovementScheduleRow(a, s.date, s.FacilityID, s.TimeIn, s.TimeOut));
+												rows.Add(new MovementScheduleRow(a, s.date, prev.FacilityID, s.TimeIn, s.TimeOut));
 											}
 										}
 										else if (s.TimeIn != null && s.TimeOut == null)
