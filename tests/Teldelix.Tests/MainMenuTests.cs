@@ -35,7 +35,7 @@ namespace Teldelix.Tests
             using (TestWorld world = new TestWorld())
             {
                 // crew: Facilities, Fleet, Aircraft, Reports and Help; three aliases and unread messages
-                world.LoadScene("Login");
+                world.Start();
                 world.Run("set UserName crew", "set Password secret", "click Login");
                 WaitAndClick(world, "Sam");
                 WaitAndClick(world, "btnOK");
@@ -154,7 +154,7 @@ namespace Teldelix.Tests
         {
             using (TestWorld world = new TestWorld())
             {
-                world.LoadScene("Login");
+                world.Start();
                 world.Run("set UserName super", "set Password secret", "click Login");
                 WaitAndClick(world, "Southfield Jet Center");
                 world.WaitUntil(() => TestWorld.Find<MainMenuController>() != null);

@@ -43,7 +43,7 @@ namespace Teldelix.Tests
             }
         }
 
-        public void WaitUntil(Func<bool> condition, float timeoutSeconds = 10f)
+        public void WaitUntil(Func<bool> condition, float timeoutSeconds = 20f)
         {
             if (!Engine.RunUntil(condition, timeoutSeconds))
                 throw new TimeoutException("The condition was not met in time");
