@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Component, Behaviour, MonoBehaviour, CanvasGroup and Animator (Unity engine, not available here).
-using System;
 using System.Collections;
 
 namespace UnityEngine
@@ -24,7 +23,6 @@ namespace UnityEngine
         internal virtual void OnEngineDestroy() { }
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
@@ -53,8 +51,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => CoroutineScheduler.Start(this, routine);
-
-        public void StopAllCoroutines() => CoroutineScheduler.StopAll(this);
     }
 
     public sealed class CanvasGroup : Behaviour

@@ -84,8 +84,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        internal static void StopAll(MonoBehaviour owner) => m_Running.FindAll(coroutine => coroutine.m_Owner == owner).ForEach(coroutine => coroutine.m_IsDone = true);
-
         internal static void Clear() => m_Running.Clear();
 
         internal static void Step()

@@ -25,16 +25,12 @@ namespace UnityEngine.Events
         [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
         private readonly List<Delegate> m_Listeners = new List<Delegate>();
 
-        public void RemoveAllListeners() => m_Listeners.Clear();
-
         internal void AddPersistentCall(Object target, string methodName, object argument, bool hasArgument)
         {
             m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName, m_Argument = argument, m_HasArgument = hasArgument });
         }
 
         private protected void AddDelegate(Delegate listener) => m_Listeners.Add(listener);
-
-        private protected void RemoveDelegate(Delegate listener) => m_Listeners.Remove(listener);
 
         private protected void InvokeCalls(object[] arguments)
         {
@@ -84,8 +80,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => AddDelegate(call);
 
-        public void RemoveListener(UnityAction call) => RemoveDelegate(call);
-
         public void Invoke() => InvokeCalls(new object[0]);
     }
 
@@ -93,8 +87,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => AddDelegate(call);
-
-        public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
 
         public void Invoke(T0 arg0) => InvokeCalls(new object[] { arg0 });
     }

@@ -26,28 +26,9 @@ namespace UnityEngine
             }
         }
 
-        public static int GetInt(string key)
-        {
-            return GetInt(key, 0);
-        }
-
-        public static int GetInt(string key, int defaultValue)
-        {
-            lock (m_Lock)
-            {
-                JToken value = Load()[key];
-                return value != null && value.Type == JTokenType.Integer ? (int)value : defaultValue;
-            }
-        }
-
         public static void SetString(string key, string value)
         {
             Change(values => values[key] = value ?? "");
-        }
-
-        public static void SetInt(string key, int value)
-        {
-            Change(values => values[key] = value);
         }
 
         public static bool HasKey(string key)

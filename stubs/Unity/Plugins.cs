@@ -14,11 +14,8 @@ namespace Reko.DateTimePicker
 
         [field: SerializeField] public DateTimeEvent onDateTimePicked { get; private set; } = new DateTimeEvent();
 
-        public DateTime selectedDateTime { get; private set; } = DateTime.Today;
-
         public void Pick(DateTime value)
         {
-            selectedDateTime = value;
             onDateTimePicked.Invoke(value);
         }
     }

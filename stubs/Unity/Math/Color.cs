@@ -30,22 +30,7 @@ namespace UnityEngine
         public static Color red => new Color(1.0f, 0.0f, 0.0f, 1.0f);
         public static Color green => new Color(0.0f, 1.0f, 0.0f, 1.0f);
         public static Color blue => new Color(0.0f, 0.0f, 1.0f, 1.0f);
-        public static Color yellow => new Color(1.0f, 0.921568632f, 0.0156862754f, 1.0f);
-        public static Color cyan => new Color(0.0f, 1.0f, 1.0f, 1.0f);
-        public static Color magenta => new Color(1.0f, 0.0f, 1.0f, 1.0f);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1.0f);
         public static Color clear => new Color(0.0f, 0.0f, 0.0f, 0.0f);
-
-        public static bool operator ==(Color lhs, Color rhs)
-        {
-            float r = lhs.r - rhs.r;
-            float g = lhs.g - rhs.g;
-            float b = lhs.b - rhs.b;
-            float a = lhs.a - rhs.a;
-            return r * r + g * g + b * b + a * a < 9.99999944E-11f;
-        }
-
-        public static bool operator !=(Color lhs, Color rhs) => !(lhs == rhs);
 
         public bool Equals(Color other) => r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a);
         public override bool Equals(object other) => other is Color color && Equals(color);

@@ -6,19 +6,14 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
-        public const float Deg2Rad = PI / 180.0f;
         public const float Rad2Deg = 180.0f / PI;
 
         public static float Min(float a, float b) => a < b ? a : b;
-        public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
         public static float Sin(float f) => (float)Math.Sin(f);
-        public static float Cos(float f) => (float)Math.Cos(f);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Abs(float f) => Math.Abs(f);
-        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
-        public static float Round(float f) => (float)Math.Round(f);
 
         public static float Clamp(float value, float min, float max)
         {
@@ -26,8 +21,6 @@ namespace UnityEngine
         }
 
         public static float Clamp01(float value) => Clamp(value, 0.0f, 1.0f);
-
-        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 
         public static bool Approximately(float a, float b)
         {

@@ -19,8 +19,7 @@ namespace UnityEngine.Networking
             InProgress,
             Success,
             ConnectionError,
-            ProtocolError,
-            DataProcessingError
+            ProtocolError
         }
 
         private static readonly HttpClient m_Client = new HttpClient();
@@ -60,13 +59,6 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Put(string url, byte[] bodyData)
         {
             return new UnityWebRequest(url, kHttpVerbPUT) { uploadHandler = new UploadHandlerRaw(bodyData), downloadHandler = new DownloadHandlerBuffer() };
-        }
-
-        public static UnityWebRequest Post(string url, string postData, string contentType)
-        {
-            UploadHandlerRaw upload = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(postData ?? ""));
-            upload.contentType = contentType;
-            return new UnityWebRequest(url, kHttpVerbPOST) { uploadHandler = upload, downloadHandler = new DownloadHandlerBuffer() };
         }
 
         public void SetRequestHeader(string name, string value)

@@ -36,19 +36,6 @@ namespace UnityEngine
             return new Color(m_Pixels[index] / 255.0f, m_Pixels[index + 1] / 255.0f, m_Pixels[index + 2] / 255.0f, m_Pixels[index + 3] / 255.0f);
         }
 
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (width == 0 || height == 0)
-            {
-                return;
-            }
-            int index = PixelIndex(x, y);
-            m_Pixels[index] = ToByte(color.r);
-            m_Pixels[index + 1] = ToByte(color.g);
-            m_Pixels[index + 2] = ToByte(color.b);
-            m_Pixels[index + 3] = ToByte(color.a);
-        }
-
         public bool LoadImage(byte[] data)
         {
             if (data == null || data.Length == 0)
@@ -89,11 +76,6 @@ namespace UnityEngine
             }
             int wrapped = value % size;
             return wrapped < 0 ? wrapped + size : wrapped;
-        }
-
-        private static byte ToByte(float value)
-        {
-            return (byte)Math.Round(Math.Clamp(value, 0.0f, 1.0f) * 255.0f);
         }
     }
 }

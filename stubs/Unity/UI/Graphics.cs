@@ -6,22 +6,14 @@ namespace UnityEngine
     public enum FontStyle
     {
         Normal = 0,
-        Bold = 1,
-        Italic = 2,
         BoldAndItalic = 3
     }
 
     public enum TextAnchor
     {
-        UpperLeft = 0,
-        UpperCenter = 1,
-        UpperRight = 2,
         MiddleLeft = 3,
         MiddleCenter = 4,
-        MiddleRight = 5,
-        LowerLeft = 6,
-        LowerCenter = 7,
-        LowerRight = 8
+        MiddleRight = 5
     }
 }
 
@@ -50,7 +42,6 @@ namespace UnityEngine.UI
 
         [field: SerializeField] public int fontSize { get; set; } = 14;
         [field: SerializeField] public FontStyle fontStyle { get; set; } = FontStyle.Normal;
-        [field: SerializeField] public TextAnchor alignment { get; set; } = TextAnchor.UpperLeft;
     }
 
     public class Image : MaskableGraphic

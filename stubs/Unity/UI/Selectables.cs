@@ -130,8 +130,6 @@ namespace UnityEngine.UI
 
         [field: SerializeField] public bool allowSwitchOff { get; set; }
 
-        public bool AnyTogglesOn() => m_Toggles.Exists(toggle => toggle != null && toggle.isOn);
-
         internal bool AnyOtherOn(Toggle except) => m_Toggles.Exists(toggle => toggle != null && toggle != except && toggle.isOn);
 
         internal void NotifyToggleOn(Toggle toggle, bool notify)
