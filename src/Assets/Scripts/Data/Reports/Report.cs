@@ -48,6 +48,7 @@ namespace Data.Reports
 
             public string title { get; private set; }
             public bool showColumns = true;
+            public ReadOnlyCollection<Column> columns { get { return new ReadOnlyCollection<Column>(m_Columns); } }
             public ReadOnlyCollection<Row> rows { get { return m_Rows.AsReadOnly(); } }
 
             public Table(string title, Column[] columns)
