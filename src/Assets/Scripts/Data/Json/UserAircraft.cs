@@ -34,19 +34,15 @@ namespace Data.Json
         /// </summary>
         public override Vector2[] GetVertices()
         {
+            // The unit square scaled by the model's wingspan and length
             AircraftModel model = aircraftModel;
+            Vector2[] vertices = base.GetVertices();
             if (model == null)
-                return base.GetVertices();
+                return vertices;
 
-            float halfWidth = model.wingspan / 2f;
-            float halfLength = model.bodyLength / 2f;
-            return new Vector2[4]
-            {
-                new Vector2(-halfWidth, -halfLength), // Bottom Left
-                new Vector2(-halfWidth, +halfLength), // Top Left
-                new Vector2(+halfWidth, +halfLength), // Top Right
-                new Vector2(+halfWidth, -halfLength), // Bottom Right
-            };
+            for (int i = 0; i < vertices.Length; i++)
+                vertices[i] = new Vector2(vertices[i].x * model.wingspan, vertices[i].y * model.bodyLength);
+            return vertices;
         }
 
         public override Texture GetTexture()

@@ -37,18 +37,14 @@ namespace Data.Json
 
         public override Vector2[] GetVertices()
         {
+            // The unit square scaled by the width and length
+            Vector2[] vertices = base.GetVertices();
             if (dimensions.Length < 2)
-                return base.GetVertices();
+                return vertices;
 
-            float halfWidth = dimensions[0] / 2f;
-            float halfLength = dimensions[1] / 2f;
-            return new Vector2[4]
-            {
-                new Vector2(-halfWidth, -halfLength), // Bottom Left
-                new Vector2(-halfWidth, +halfLength), // Top Left
-                new Vector2(+halfWidth, +halfLength), // Top Right
-                new Vector2(+halfWidth, -halfLength), // Bottom Right
-            };
+            for (int i = 0; i < vertices.Length; i++)
+                vertices[i] = new Vector2(vertices[i].x * dimensions[0], vertices[i].y * dimensions[1]);
+            return vertices;
         }
 
         public override Texture GetTexture()
