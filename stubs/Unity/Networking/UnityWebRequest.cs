@@ -108,6 +108,7 @@ namespace UnityEngine.Networking
         private HttpRequestMessage CreateMessage()
         {
             HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method), new Uri(url, UriKind.Absolute));
+            message.Headers.ConnectionClose = true; // a fresh connection for each request, none left idle between them
             string contentType = uploadHandler?.contentType;
             foreach (KeyValuePair<string, string> header in m_Headers)
             {
