@@ -22,20 +22,15 @@ namespace ClipperLib
         }
     }
 
+    // The join and end the scripts use, valued as Clipper2 names them
     public enum JoinType
     {
-        jtSquare,
-        jtRound,
-        jtMiter
+        jtSquare = Clipper2Lib.JoinType.Square
     }
 
     public enum EndType
     {
-        etClosedPolygon,
-        etClosedLine,
-        etOpenButt,
-        etOpenSquare,
-        etOpenRound
+        etClosedPolygon = Clipper2Lib.EndType.Polygon
     }
 
     public class ClipperOffset
@@ -49,7 +44,7 @@ namespace ClipperLib
 
         public void AddPath(List<IntPoint> path, JoinType joinType, EndType endType)
         {
-            m_Offset.AddPath(Clipper.ToPath64(path), ToJoinType(joinType), ToEndType(endType));
+            m_Offset.AddPath(Clipper.ToPath64(path), (Clipper2Lib.JoinType)joinType, (Clipper2Lib.EndType)endType);
         }
 
         public void Execute(ref List<List<IntPoint>> solution, double delta)
@@ -60,36 +55,6 @@ namespace ClipperLib
             foreach (Path64 path in result)
             {
                 solution.Add(Clipper.ToIntPoints(path));
-            }
-        }
-
-        private static Clipper2Lib.JoinType ToJoinType(JoinType joinType)
-        {
-            switch (joinType)
-            {
-                case JoinType.jtRound:
-                    return Clipper2Lib.JoinType.Round;
-                case JoinType.jtMiter:
-                    return Clipper2Lib.JoinType.Miter;
-                default:
-                    return Clipper2Lib.JoinType.Square;
-            }
-        }
-
-        private static Clipper2Lib.EndType ToEndType(EndType endType)
-        {
-            switch (endType)
-            {
-                case EndType.etClosedLine:
-                    return Clipper2Lib.EndType.Joined;
-                case EndType.etOpenButt:
-                    return Clipper2Lib.EndType.Butt;
-                case EndType.etOpenSquare:
-                    return Clipper2Lib.EndType.Square;
-                case EndType.etOpenRound:
-                    return Clipper2Lib.EndType.Round;
-                default:
-                    return Clipper2Lib.EndType.Polygon;
             }
         }
     }
