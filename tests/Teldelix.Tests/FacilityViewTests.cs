@@ -101,6 +101,8 @@ namespace Teldelix.Tests
             {
                 Open(world);
                 EntityView cessna = View("N172SP");
+                // A command typed in the debug console, closed again, leaves the keys to the view
+                world.Run("key LeftControl+LeftShift+BackQuote", "set InputCommands help", "key LeftControl+LeftShift+BackQuote");
                 world.Run("click N172SP", "drag N172SP 10 5");
                 Input.Hold(KeyCode.RightArrow, true); // the arrow keys move it a foot at a time
                 world.WaitUntil(() => Place("N172SP").x == 41f);

@@ -177,7 +177,13 @@ namespace UnityEngine.UI
             }
         }
 
-        public void ActivateInputField() => EventSystem.current.SetSelectedGameObject(gameObject);
+        public void ActivateInputField()
+        {
+            if (isActiveAndEnabled && IsInteractable())
+            {
+                EventSystem.current.SetSelectedGameObject(gameObject);
+            }
+        }
 
         internal void OnDeselected() => onEndEdit.Invoke(m_Text);
 
