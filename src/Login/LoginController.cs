@@ -31,6 +31,9 @@ namespace Scenes
 
         private ProgressDialog m_ProgressDialog;
 
+        // Kept in memory only, to log a supervisor in again after choosing to change organization
+        private static string m_Password;
+
 
 
         //Stores a list of the entered credentials, error code and description for each failed login attempt
@@ -48,7 +51,7 @@ namespace Scenes
             if (UserProfile.currentUser.supervisorHasQuit)
             {
                 string UserName = PlayerPrefs.GetString("UserName");
-                string Password = PlayerPrefs.GetString("Password");
+                string Password = m_Password;
                 Login(UserName, Password);
                 UserProfile.currentUser.supervisorHasQuit = false;
             }
@@ -104,7 +107,7 @@ namespace Scenes
 
             string username = m_InputUserName.text.ToLowerInvariant();
 
-            if(username.StartsWith("_") && username.EndsWith("_"))
+            if(username.Length > 1 && username.StartsWith("_") && username.EndsWith("_"))
             {
                 WebConfig.SetDevelopmentMode(true);
                 username = username.Substring(1, username.Length - 2);
@@ -132,7 +135,7 @@ namespace Scenes
             request.ignoreFatalErrors = true;
 
             PlayerPrefs.SetString("UserName", userName);
-            PlayerPrefs.SetString("Password", password);
+            m_Password = password;
             StartCoroutine(OnLoginResponse(request));
         }
 
@@ -236,7 +239,7 @@ namespace Scenes
                     case 2:
                         InfoDialog.Create($"{AppConstants.errorPrefix}Incorrect username or password");
                         Debug.Log(responseData.id.ToString());
-                        errorCode = request.responseCode.ToString();
+                        errorCode = responseData.error.err_numb.ToString();
                         errorDesc = AppConstants.errorPrefix + "Incorrect username or password";
                         OnLoginFailed();
                         break;
@@ -287,6 +290,8 @@ namespace Scenes
 
             AppConstants.LogVerbose("Login failed.");
             loginData.Add(new loginResponseData(m_InputUserName.text, m_InputPassword.text, errorCode, errorDesc));
+            errorCode = null;
+            errorDesc = null;
             UserProfile.DeleteSavedLoginCredentials();
 
             m_InputUserName.text = "";
@@ -327,6 +332,7 @@ namespace Scenes
             if (request.isError)
             {
                 request.ShowError();
+                OnLoginFailed();
             }
             // Continue to login
             else if (request.response.error.err_numb == 1)
@@ -337,6 +343,7 @@ namespace Scenes
             else
             {
                 request.ShowError();
+                OnLoginFailed();
             }
         }
 

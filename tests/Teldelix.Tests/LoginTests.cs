@@ -49,6 +49,12 @@ namespace Teldelix.Tests
                 world.WaitUntil(InMainMenu);
                 Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(image));
 
+                // A profile that arrives after logging out is not taken
+                user.GetProfile(Utility.CoroutineBehaviour.instance, null, UserProfile.DataType.Essential);
+                user.LogOut();
+                world.WaitUntil(() => TestWorld.Find<WaitingDialog>() == null);
+                Assert.Empty(user.userFacilities);
+
                 world.Start();
                 Assert.Equal("_pilot_", Input("UserName").text);
                 world.Run("set RememberUserName off");
@@ -156,6 +162,16 @@ namespace Teldelix.Tests
                 world.Run("click btnCancel");
                 Assert.NotNull(GameObject.Find("LoginForm"));
                 world.WaitUntil(() => !user.isLoggedIn);
+
+                // An update that fails brings the form back
+                StartLogin(world, "legacy");
+                world.WaitUntil(() => TestWorld.Find<ConfirmDialog>() != null);
+                Environment.SetEnvironmentVariable("TELDELIX_WEB_HOST", "http://localhost:1/");
+                world.Run("click btnSubmit");
+                world.WaitUntil(() => TestWorld.Find<InfoDialog>() != null);
+                Assert.NotNull(GameObject.Find("LoginForm"));
+                world.Run("click btnOK");
+                Environment.SetEnvironmentVariable("TELDELIX_WEB_HOST", world.server.url);
 
                 StartLogin(world, "legacy");
                 world.WaitUntil(() => TestWorld.Find<ConfirmDialog>() != null);

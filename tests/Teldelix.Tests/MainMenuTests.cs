@@ -170,6 +170,7 @@ namespace Teldelix.Tests
                 Assert.True(UserProfile.currentUser.isLoggedIn);
                 Assert.NotEqual(token, UserProfile.currentUser.sessionToken);
                 Assert.Equal("super", PlayerPrefs.GetString("UserName"));
+                Assert.False(PlayerPrefs.HasKey("Password"));
 
                 world.Run("click btnExit");
                 Assert.False(Engine.isRunning);

@@ -3,6 +3,7 @@ using System.Linq;
 using Data.Json;
 using Data.Reports;
 using Data.User;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -19,9 +20,9 @@ namespace Teldelix.Tests
         }
 
         // Each table as "[title]" then its rows, cells joined by '|'
-        private static string[] Lines(int id, ReportDetail detail = ReportDetail.Full, string filter = "")
+        private static string[] Lines(int id, ReportDetail detail = ReportDetail.Full, string filter = "", DateTime? date = null)
         {
-            Report report = ReportDefinitions.GetReport(id, DateTime.Now, detail, filter);
+            Report report = ReportDefinitions.GetReport(id, date ?? DateTime.Now, detail, filter);
             return report.tables.SelectMany(table => new[] { "[" + table.title + "]" }.Concat(table.rows.Select(row => string.Join("|", row.cells)))).ToArray();
         }
 
@@ -52,6 +53,8 @@ namespace Teldelix.Tests
             {
                 Assert.Equal(new[] { "[]", "N172SP|Main Hangar|Cessna 172 Skyhawk|J. Miller|0.50", "N525CJ|Main Hangar|Cessna Citation CJ3|Skyline Charter|0.65",
                     "N650GA|East Ramp|Gulfstream G650|Apex Holdings|0.55" }, Lines(1));
+                // In the facility where it is on the report's date
+                Assert.Contains("N350KA|Main Hangar|Beechcraft King Air 350|Coastal Air|0.60", Lines(1, date: DateTime.Today.AddDays(4)));
             }
         }
 
@@ -62,6 +65,7 @@ namespace Teldelix.Tests
             {
                 Assert.Equal(new[] { "[Available]", "N172SP|Main Hangar|Cessna 172 Skyhawk|982|0.50", "N350KA|UNASSIGNED|Beechcraft King Air 350|2,704|0.60",
                     "[Maintenance]", "N525CJ|Main Hangar|Cessna Citation CJ3|2,729|0.65", "[Departing]", "N650GA|East Ramp|Gulfstream G650|9,940|0.55" }, Lines(4));
+                Assert.Contains("N350KA|Main Hangar|Beechcraft King Air 350|2,704|0.60", Lines(4, date: DateTime.Today.AddDays(4)));
             }
         }
 
@@ -101,6 +105,17 @@ namespace Teldelix.Tests
                 Assert.Equal(12, minimal.Length);
                 Assert.Equal(new[] { "K. Olsen|" + Day(-30) + " 07:30|00:30:00|N172SP|Cessna|Tow bar|East Ramp", "|" + Day(-30) + " 08:00|||172 Skyhawk||Main Hangar" }, minimal.Skip(1).Take(2));
                 Assert.Equal(totals, minimal.Skip(7));
+
+                // Totals over a day keep their whole hours
+                foreach (JToken tow in world.server.GetOrganisation(1)["towRecords"])
+                    tow["elapsed"] = "20:00:00";
+                bool fetched = false;
+                UserProfile.currentUser.GetProfile(Utility.CoroutineBehaviour.instance, () => fetched = true, UserProfile.DataType.Essential);
+                world.WaitUntil(() => fetched);
+                totals = new[] { "[]", "K. Olsen|" + Day(-30) + " 08:00|20:00:00|20:00:00|1", "R. Diaz|" + Day(-5) + " 09:55|40:00:00|20:00:00|2",
+                    "[]", "|" + Day(-5) + " 09:55|60:00:00|20:00:00|3" };
+                Assert.Equal(totals, Lines(5).Skip(4));
+                Assert.Equal(totals, Lines(5, ReportDetail.Minimal).Skip(7));
             }
         }
 
@@ -137,6 +152,10 @@ namespace Teldelix.Tests
                 Assert.Equal(new[] { "[" + Day(-30) + "]", Day(-30) + "|08:00|N172SP|In|Main Hangar" }, Lines(7, ReportDetail.Full, "N172SP"));
                 Assert.Equal(new[] { Day(-10) + "|14:30|N525CJ|In|Main Hangar", Day(-5) + "|10:00|N650GA|In|East Ramp", comingIn, goingOut },
                     Lines(7, ReportDetail.Full, Day(-20)).Where(line => !line.StartsWith("[")));
+
+                // Today's movements stay on the schedule all day
+                UserProfile.currentUser.userAircraft.Find(a => a.tail == "N172SP").SetSnapshot(DateTime.Now, 102, Vector3.zero, 0, UserEntity.EnterFacilityActionType);
+                Assert.Equal(new[] { "[" + Day(0) + "]", Day(0) + "|08:00|N172SP|In|East Ramp" }, Lines(7).Take(2));
             }
         }
 

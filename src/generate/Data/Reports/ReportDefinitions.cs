@@ -142,7 +142,7 @@ namespace Data.Reports
 					{
 						foreach (UserAircraft a in aircraft)
 						{
-							uint facilityID = a.GetFacilityID(DateTime.Now);
+							uint facilityID = a.GetFacilityID(snapshotDate);
 
 							if (facilityID != 0)
 							{
@@ -296,7 +296,7 @@ namespace Data.Reports
 								foreach(var a in aircraft)
 								{
 									var size = a.aircraftModel.wingspan * a.aircraftModel.bodyLength;
-									var facilityID = a.GetFacilityID(DateTime.Now);
+									var facilityID = a.GetFacilityID(snapshotDate);
 									var facility = UserProfile.currentUser.GetUserFacilityByID(facilityID);
 									string facilityName;
 
@@ -406,7 +406,7 @@ namespace Data.Reports
 								{
 									record.lead,
 									lastStop.ToString("yyyy-MM-dd HH:mm"),
-									totalTime.ToString("hh\\:mm\\:ss"),
+									$"{(int)totalTime.TotalHours:00}:{totalTime:mm\\:ss}",
 									avgTime.ToString("hh\\:mm\\:ss"),
 									count.ToString()
 								};
@@ -441,7 +441,7 @@ namespace Data.Reports
 						{
 									"",
 									lastStop2.ToString("yyyy-MM-dd HH:mm"),
-									runningTotal.ToString("hh\\:mm\\:ss"),
+									$"{(int)runningTotal.TotalHours:00}:{runningTotal:mm\\:ss}",
 									avg.ToString("hh\\:mm\\:ss"),
 									tows.Count.ToString()
 						}));
@@ -585,7 +585,7 @@ namespace Data.Reports
 								}
 								else
 								{
-									rows.RemoveAll(r => r.Date < DateTime.Now);
+									rows.RemoveAll(r => r.Date < DateTime.Today);
 								}
 							}
 
@@ -749,7 +749,7 @@ namespace Data.Reports
 							{
 									record.lead,
 									lastStop.ToString("yyyy-MM-dd HH:mm"),
-									totalTime.ToString("hh\\:mm\\:ss"),
+									$"{(int)totalTime.TotalHours:00}:{totalTime:mm\\:ss}",
 									avgTime.ToString("hh\\:mm\\:ss"),
 									count.ToString()
 							};
@@ -784,7 +784,7 @@ namespace Data.Reports
 					{
 							"",
 							lastStop2.ToString("yyyy-MM-dd HH:mm"),
-							runningTotal.ToString("hh\\:mm\\:ss"),
+							$"{(int)runningTotal.TotalHours:00}:{runningTotal:mm\\:ss}",
 							avg.ToString("hh\\:mm\\:ss"),
 							tows.Count.ToString()
 					}));

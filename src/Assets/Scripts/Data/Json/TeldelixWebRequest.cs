@@ -99,6 +99,7 @@ namespace Data.Json
             error = m_WasCancelled ? "Request aborted" : webRequest.error;
             responseCode = webRequest.responseCode;
             string reply = m_WasCancelled ? null : webRequest.downloadHandler?.text;
+            webRequest.Dispose();
             if (AppConstants.verboseWebRequestLogging)
             {
                 Debug.Log("Web response " + m_Url + " (" + responseCode + ")\n" + reply);

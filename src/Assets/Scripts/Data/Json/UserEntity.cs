@@ -645,14 +645,14 @@ namespace Data.Json
 
             // Append new event records if necessary
             m_EventRecords.AddRange(CreateSnapshotEventRecord(newSnapshot));
-            m_SnapshotTable[date] = newSnapshot;
+            m_SnapshotTable[newSnapshot.date] = newSnapshot;
 
             // Replace any snapshot with the same date
             m_Snapshots.RemoveAll(s => s.date == newSnapshot.date);
             m_Snapshots.Add(newSnapshot);
             m_Snapshots.Sort((s1, s2) => s1.ConsolidatedDateTime.CompareTo(s2.ConsolidatedDateTime));
 
-            m_ChangedSnapshots.RemoveAll(s => s.date == date);
+            m_ChangedSnapshots.RemoveAll(s => s.date == newSnapshot.date);
             m_ChangedSnapshots.Add(newSnapshot);
 
             if (facilityID == 0)
@@ -916,7 +916,7 @@ namespace Data.Json
             if (newDateOutDate < dateOutSnapshotDate)
             {
                 int newDOCIndex = GetSnapshotIndex(newDOS.date);
-                int oldDOCIndex = GetSnapshotIndex(dateOutSnapshotDate);
+                int oldDOCIndex = m_Snapshots.FindLastIndex(snapshot => snapshot.date < dateOutSnapshotDate); // the old date out was replaced above
                 if (oldDOCIndex < 0)
                     oldDOCIndex = m_Snapshots.Count - 1;
                 for (int i = oldDOCIndex; i >= newDOCIndex + 1; i--)

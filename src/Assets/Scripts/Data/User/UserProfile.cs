@@ -167,10 +167,10 @@ namespace Data.User
 
             var request = new TeldelixWebRequest<ProfileResponse>(WebConfig.webHostAPI + "getProfile.php", new JsonRequest());
             request.canUserRetry = false;
-            coroutineOwner.StartCoroutine(OnGetProfileResponse(request, onCompleteCB));
+            coroutineOwner.StartCoroutine(OnGetProfileResponse(request, sessionToken, orgID, onCompleteCB));
         }
 
-        private IEnumerator OnGetProfileResponse(TeldelixWebRequest<ProfileResponse> request, Action onCompleteCB)
+        private IEnumerator OnGetProfileResponse(TeldelixWebRequest<ProfileResponse> request, string requestedToken, uint requestedOrgID, Action onCompleteCB)
         {
             yield return request.SendWebRequest();
 
@@ -181,6 +181,10 @@ namespace Data.User
                     request.ShowError();
                 yield break;
             }
+
+            // The data of a session that ended, or of an organization left meanwhile, is not the current user's
+            if (sessionToken != requestedToken || orgID != requestedOrgID)
+                yield break;
 
             ProfileResponse response = request.response;
             userAircraft = new List<UserAircraft>(response.aircraft);
