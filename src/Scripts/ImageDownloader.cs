@@ -38,7 +38,7 @@ namespace Systems.Networking
         {
             get
             {
-                float result = (float)m_CurrentIndex / m_Requests.Length;
+                float result = m_Requests.Length == 0 ? 1.0f : (float)m_CurrentIndex / m_Requests.Length;
                 if (m_CurrentRequest != null)
                 {
                     result += m_CurrentRequest.downloadProgress * (1.0f / m_Requests.Length);
@@ -130,6 +130,7 @@ namespace Systems.Networking
                 byte[] data = request.downloadHandler.data;
                 AssetCache.AddAssetToCache(m_Requests[m_CurrentIndex].destinationPath, m_Requests[m_CurrentIndex].version, data);
             }
+            request.Dispose();
             GoToNextImage();
         }
 

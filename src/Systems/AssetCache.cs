@@ -151,6 +151,7 @@ namespace Systems
                     }
                     catch (Exception) { }
                 }
+                m_CachedAssets.Clear();
                 string cacheLocation = Path.Combine(Application.persistentDataPath, "cache_versions.txt");
 				if(File.Exists(cacheLocation))
                 	File.Delete(cacheLocation);

@@ -51,11 +51,15 @@ namespace Teldelix.Tests
             Assert.True(image.LoadImage(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "shape.png"))));
             Vector2 size = new Vector2(16, 16);
 
-            Assert.Equal(new[] { new Vector2(1, 10.5f), new Vector2(12.5f, 14.5f), new Vector2(5.5f, 9), new Vector2(13, 4.5f), new Vector2(1, 1) },
+            Assert.Equal(new[] { new Vector2(1, 1.5f), new Vector2(1, 9.5f), new Vector2(12.5f, 14.5f), new Vector2(5.5f, 9), new Vector2(13, 4.5f) },
                 CollisionGenerator.GetEdges(image, size, EdgeDetection.EdgeFollowing));
-            Assert.Equal(new[] { new Vector2(1, 14.5f), new Vector2(10.5f, 14.5f), new Vector2(14.5f, 1), new Vector2(1, 1) },
+            Assert.Equal(new[] { new Vector2(1, 14.5f), new Vector2(9, 14.5f), new Vector2(14.5f, 1), new Vector2(1, 1) },
                 CollisionGenerator.GetEdges(image, size, EdgeDetection.VerticalCast));
             Assert.Throws<ArgumentOutOfRangeException>(() => CollisionGenerator.GetEdges(image, size, (EdgeDetection)2));
+
+            // A one-pixel spur is a dead end: the outline steps back from it and goes on round the square
+            Assert.True(image.LoadImage(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "spur.png"))));
+            Assert.All(CollisionGenerator.GetEdges(image, new Vector2(64, 64)), point => Assert.True(point.x < 45, point.ToString()));
         }
 
         [Fact]

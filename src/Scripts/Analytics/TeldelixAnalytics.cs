@@ -124,8 +124,8 @@ namespace Systems.Analytics
             if (m_Instance.m_FacilityMovementRequest != null && m_Instance.m_FacilityMovementRequest.movementCount > 0)
             {
                 m_Instance.m_PendingRequests.movements.Add(m_Instance.m_FacilityMovementRequest);
-                m_Instance.m_FacilityMovementRequest = null;
             }
+            m_Instance.m_FacilityMovementRequest = null;
         }
 
         public static void TrackUsedFeature(Feature feature, int useCount = 1)
@@ -149,16 +149,16 @@ namespace Systems.Analytics
             switch (feature)
             {
                 case Feature.TruTow:
-                    data.truTowCount++;
+                    data.truTowCount += useCount;
                     break;
                 case Feature.CAD:
-                    data.cadCount++;
+                    data.cadCount += useCount;
                     break;
                 case Feature.Help:
-                    data.helpCount++;
+                    data.helpCount += useCount;
                     break;
                 case Feature.Timeline:
-                    data.timelineCount++;
+                    data.timelineCount += useCount;
                     break;
             }
         }

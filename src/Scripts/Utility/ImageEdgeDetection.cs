@@ -10,6 +10,7 @@ namespace Systems.Collision
         public static Vector2[] GetEdges(Texture2D image, Vector2 scaleSize, EdgeDetection detectionType = EdgeDetection.EdgeFollowing)
         {
             List<Vector2Int> edgePath = new List<Vector2Int>();
+            List<Vector2Int> deadEnds = new List<Vector2Int>();
             if (detectionType == EdgeDetection.EdgeFollowing)
             {
                 // start on left-most pixel with alpha >= 0.15f
@@ -28,11 +29,11 @@ namespace Systems.Collision
                 // go through images searching for edge pixels
                 // if last pixel has no neighbors, backtrack to try a different angle 
                 int pathIndex = edgePath.Count - 1;
-                while (true)
+                while (pathIndex >= 0)
                 {
                     Vector2Int pixel = edgePath[pathIndex];
                     Vector2Int nextPixel;
-                    if (FindNextEdgePixel(image, edgePath, pixel, alphaCutoff: 0.15f, out nextPixel))
+                    if (FindNextEdgePixel(image, edgePath, deadEnds, pixel, alphaCutoff: 0.15f, out nextPixel))
                     {
                         edgePath.Add(nextPixel);
                         pathIndex = edgePath.Count - 1;
@@ -49,9 +50,11 @@ namespace Systems.Collision
                             }
                         }
 
+                        // step back if we failed to find a next edge pixel, leaving the dead end out of the path
+                        deadEnds.Add(pixel);
+                        edgePath.RemoveAt(pathIndex);
                         pathIndex -= 1;
 
-                        // step back if we failed to find a next edge pixel
                         if (pathIndex < 0)
                         {
                             Debug.LogError("Path could not be completed.");
@@ -159,7 +162,7 @@ namespace Systems.Collision
                 intermediate.Add(new IntPoint(localPath[pathIndex].x * 1000.0f, localPath[pathIndex].y * 1000.0f));
             }
 
-            List<IntPoint> cleaned = Clipper.CleanPolygon(intermediate, maxDistToClosestPoint);
+            List<IntPoint> cleaned = Clipper.CleanPolygon(intermediate, maxDistToClosestPoint * 1000.0f);
             
             // convert back to Vector2 
             var result = new List<Vector2>(cleaned.Count);
@@ -173,7 +176,7 @@ namespace Systems.Collision
 
         // finds the first adjacent pixel above the alpha cutoff that lies
         // on an edge and hasn't already been used in the path 
-        private static bool FindNextEdgePixel(Texture2D image, List<Vector2Int> edgePath,
+        private static bool FindNextEdgePixel(Texture2D image, List<Vector2Int> edgePath, List<Vector2Int> deadEnds,
                                               Vector2Int lastEdgePixel, float alphaCutoff,
                                               out Vector2Int edgePixel)
         {
@@ -203,7 +206,7 @@ namespace Systems.Collision
                     continue;
                 }
 
-                if (edgePath.Contains(pixelToCheck))
+                if (edgePath.Contains(pixelToCheck) || deadEnds.Contains(pixelToCheck))
                 {
                     continue;
                 }

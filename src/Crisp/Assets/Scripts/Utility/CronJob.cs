@@ -106,6 +106,8 @@ namespace Utility
                     if (nextCallTime <= DateTime.Now)
                     {
                         nextCallTime = nextCallTime.AddMonths(1);
+                        // the configured day again, clamped to the next month's length
+                        nextCallTime = nextCallTime.AddDays(Math.Min(refTime.Day, DateTime.DaysInMonth(nextCallTime.Year, nextCallTime.Month)) - nextCallTime.Day);
                     }
                     break;
             }
