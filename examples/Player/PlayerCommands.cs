@@ -151,6 +151,7 @@ public static class PlayerCommands
         Component target = ActiveObjects().SelectMany(gameObject => gameObject.GetComponents<Component>())
             .FirstOrDefault(component => IsOfType(component.GetType(), typeName))
             ?? throw new ArgumentException("no active " + typeName);
+        Exception conversionError = null;
         foreach (MethodInfo method in target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
         {
             ParameterInfo[] parameters = method.GetParameters();
@@ -159,9 +160,18 @@ public static class PlayerCommands
                 continue;
             }
             object[] values = new object[arguments.Length];
-            for (int i = 0; i < values.Length; i++)
+            try
             {
-                values[i] = Convert(arguments[i], parameters[i].ParameterType);
+                for (int i = 0; i < values.Length; i++)
+                {
+                    values[i] = Convert(arguments[i], parameters[i].ParameterType);
+                }
+            }
+            catch (Exception exception)
+            {
+                // another overload of the same arity may take these arguments
+                conversionError = exception;
+                continue;
             }
             object result = method.Invoke(target, values);
             if (method.ReturnType != typeof(void))
@@ -170,7 +180,7 @@ public static class PlayerCommands
             }
             return;
         }
-        throw new ArgumentException("no public " + methodName + " with " + arguments.Length + " argument(s) on " + typeName);
+        throw conversionError ?? new ArgumentException("no public " + methodName + " with " + arguments.Length + " argument(s) on " + typeName);
     }
 
     private static bool IsOfType(Type type, string name)

@@ -219,6 +219,9 @@ namespace Scenes
 
             for (int i = 0; i < m_Tabs.Length; i++)
             {
+                if (m_Tabs[i] == null || m_TabButtons[i] == null)
+                    continue;
+
                 if (opened)
                 {
                     if (m_Tabs[i] != tab)

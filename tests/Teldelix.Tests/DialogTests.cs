@@ -194,6 +194,14 @@ namespace Teldelix.Tests
                 Assert.Equal("Northwind Aviation", (string)stored["owner"]);
                 Assert.Equal("Weekly", (string)stored["notes"]);
 
+                // Without an area, a revenue leaves the rate as it is, and later edits still count
+                UserObstacle tug = UserProfile.currentUser.userObstacles.Find(obstacle => obstacle.tail == "TUG-1");
+                tug.dimensions = new float[] { 0, 0 };
+                world.Run("click TUG-1 right", "set InputObstacleRevenue 50", "set InputNotes Daily");
+                Assert.Equal("1.50", Text("InputObstacleRate"));
+                Assert.Equal("Daily", tug.notes);
+                ClickWith(KeyCode.LeftAlt, TestWorld.Find<ObstacleDetailsDialog>());
+
                 // The fuel truck on the East Ramp stands for the Main Hangar
                 world.Run("click \"East Ramp\"");
                 world.WaitUntil(() => GameObject.Find("MainHangar") != null);

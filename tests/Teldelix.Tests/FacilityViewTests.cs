@@ -317,6 +317,15 @@ namespace Teldelix.Tests
                 JToken snapshots = Stored(world, "aircraft", 204)["snapshots"];
                 snapshots[0]["date"] = snapshots[0]["timeIn"] = date + " 09:00";
                 snapshots[1]["date"] = snapshots[1]["timeOut"] = date + " 17:00";
+                // Then in at 20 and out at 22 on the East Ramp, which this facility's timeline doesn't show
+                JToken arrival = snapshots[0].DeepClone(), departure = snapshots[1].DeepClone();
+                arrival["date"] = arrival["timeIn"] = date + " 20:00";
+                arrival["attime"] = "20:00";
+                arrival["facilityID"] = 102;
+                departure["date"] = departure["timeOut"] = date + " 22:00";
+                departure["attime"] = "22:00";
+                ((JArray)snapshots).Add(arrival);
+                ((JArray)snapshots).Add(departure);
                 Open(world);
 
                 DateTime now = DateTime.Now;
@@ -332,6 +341,8 @@ namespace Teldelix.Tests
                 Choose(world, day);
                 Assert.Equal(Color.green, Control<TimelineButton>("Hour9").backgroundColor);
                 Assert.Equal(new Color(1f, 0f, 1f, 1f), Control<TimelineButton>("Hour17").backgroundColor);
+                Assert.Equal(Control<TimelineButton>("Hour8").backgroundColor, Control<TimelineButton>("Hour20").backgroundColor);
+                Assert.Equal(Control<TimelineButton>("Hour8").backgroundColor, Control<TimelineButton>("Hour22").backgroundColor);
                 Color both = new Color(1f, 1f, 0f, 1f);
                 Assert.Equal(both, Control<TimelineButton>("Month" + day.Month).backgroundColor);
                 Assert.Equal(both, days.GetChild(day.Day - 1).GetComponent<TimelineButton>().backgroundColor);

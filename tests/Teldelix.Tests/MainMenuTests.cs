@@ -1,5 +1,6 @@
 using System.IO;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using Data.User;
 using Scenes;
@@ -118,6 +119,12 @@ namespace Teldelix.Tests
                     Assert.Equal(reports.m_tabButtonColor, ButtonColor(tab));
                 }
                 world.WaitUntil(() => Rect("ReportsTab").anchoredPosition == new Vector2(64, 0));
+
+                // A scene may leave a tab's slot empty: the other buttons still take their colours
+                FieldInfo tabsField = typeof(MainMenuController).GetField("m_Tabs", BindingFlags.Instance | BindingFlags.NonPublic);
+                ((TabController[])tabsField.GetValue(TestWorld.Find<MainMenuController>()))[8] = null;
+                world.Run("click btnFleet", "click btnFleet");
+                Assert.Equal(fleet.m_tabButtonColor, ButtonColor("Help"));
             }
         }
 

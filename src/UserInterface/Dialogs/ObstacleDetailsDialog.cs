@@ -123,7 +123,10 @@ namespace UserInterface.Dialogs
 			{
 				actualRev = (decimal)(m_UserObstacle.rate * area);
 			}
-			m_InputObstacleRate.text = ((decimal)(actualRev / (decimal)area)).ToString("N2");
+			if(area != 0)
+			{
+				m_InputObstacleRate.text = ((decimal)(actualRev / (decimal)area)).ToString("N2");
+			}
 			Refresh();
 			SaveLocally();
 			m_IgnoreValueChange = false;

@@ -491,7 +491,7 @@ namespace UserInterface.Facility.Timeline
                     var timeIn = snapshot.TimeIn;
                     var dateTimeNow = DateTime.Today + (new TimeSpan(DateTime.Now.Hour, 0, 0));
                     if (timeIn.Value.Date == DateTime.Today && timeIn.Value.Hour < dateTimeNow.Hour) { continue; }
-                    if(snapshot.FacilityID != 0)
+                    if(snapshot.FacilityID == m_FacilityID)
                     {
                         if (timeIn?.Date == currentTime.Date)
                         {
@@ -580,7 +580,8 @@ namespace UserInterface.Facility.Timeline
                     var timeOut = snapshot.TimeOut;
                     var dateTimeNow = DateTime.Today + (new TimeSpan(DateTime.Now.Hour, 0, 0));
                     if (timeOut.Value.Date == DateTime.Today && timeOut.Value.Hour < dateTimeNow.Hour) { continue; }
-                    if (timeOut.HasValue)
+                    // a departure leaves the facility of the snapshot before it
+                    if (timeOut.HasValue && craft.GetSnapshot(snapshot.date.AddMinutes(-1)).FacilityID == m_FacilityID)
                     {
                         if (timeOut?.Date == currentTime.Date)
                         {
