@@ -36,8 +36,8 @@ namespace Teldelix.Tests
 
         private static UserAircraft Aircraft(params string[] snapshots)
         {
-            return JsonUtility.FromJson<UserAircraft>("{\"snapshots\":[" + string.Join(",", snapshots.Select(snapshot =>
-                "{\"date\":\"" + snapshot.Split('|')[0] + "\",\"facilityID\":" + snapshot.Split('|')[1] + ",\"actionType\":" + snapshot.Split('|')[2] + "}")) + "]}");
+            return JsonUtility.FromJson<UserAircraft>("{\"snapshots\":[" + string.Join(",", snapshots.Select(snapshot => snapshot.Split('|')).Select(parts =>
+                "{\"date\":\"" + parts[0] + "\",\"facilityID\":" + parts[1] + ",\"actionType\":" + parts[2] + "}")) + "]}");
         }
 
         [Fact]
