@@ -422,8 +422,8 @@ namespace Scenes
             {
                 Debug.Log("Supervisor Account FOUND: " + UserProfile.currentUser.userID);
                 JsonRequest orgIDRequest = new JsonRequest();
-                TeldelixWebRequest<SupervisorResponse> orgIDResponse = new TeldelixWebRequest<SupervisorResponse>(WebConfig.webHostAPI + "getSupervisorOrgIDs.php", orgIDRequest);
-                StartCoroutine(OnSupervisorResponse(orgIDResponse));
+                TeldelixWebRequest<SupervisorResponse> supervisorRequest = new TeldelixWebRequest<SupervisorResponse>(WebConfig.webHostAPI + "getSupervisorOrgIDs.php", orgIDRequest);
+                StartCoroutine(OnSupervisorResponse(supervisorRequest));
             }
             else 
             {
@@ -527,9 +527,9 @@ namespace Scenes
             {
                 AppConstants.LogVerbose("Select alias.");
 
-                SupervisorDialog.Create(responseData.orgs, delegate (SupervisorOrg orgID)
+                SupervisorDialog.Create(responseData.orgs, delegate (SupervisorOrg org)
                 {
-                    UserProfile.currentUser.SetOrgID(orgID.id);
+                    UserProfile.currentUser.SetOrgID(org.id);
 
                     Debug.Log("USER ID LOGIN: " + UserProfile.currentUser.userID);
                     Debug.Log("ORG ID LOGIN: " + UserProfile.currentUser.orgID);

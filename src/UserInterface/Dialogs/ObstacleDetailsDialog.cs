@@ -58,8 +58,8 @@ namespace UserInterface.Dialogs
 			float[] dims = userObstacle.Dimensions;
 			for (int i = 0; i < dims.Length; i++)
 			{
-				float dimFt = UserProfile.currentUser.userPrefs.ConvertFeetToPreferredUnit(dims[i]);
-				m_InputDimensions[i].text = dimFt.ToString("N2") + " " + unit;
+				float dimension = UserProfile.currentUser.userPrefs.ConvertFeetToPreferredUnit(dims[i]);
+				m_InputDimensions[i].text = dimension.ToString("N2") + " " + unit;
 			}
 			for (int i = dims.Length; i < m_InputDimensions.Length; i++)
 			{
@@ -87,12 +87,12 @@ namespace UserInterface.Dialogs
 
 		private UserFacility GetAssociatedFacility()
 		{
-			var airports = UserProfile.currentUser.userFacilities.ToArray();
-			for (int i = 0; i < airports.Length; i++)
+			var facilities = UserProfile.currentUser.userFacilities.ToArray();
+			for (int i = 0; i < facilities.Length; i++)
 			{
-				if (m_UserObstacle.tail == airports[i].nameA + airports[i].nameB)
+				if (m_UserObstacle.tail == facilities[i].nameA + facilities[i].nameB)
 				{
-					return airports[i];
+					return facilities[i];
 				}
 			}
 			return null;

@@ -25,9 +25,9 @@ namespace UserInterface.Dialogs
 			m_ListBox.onSelectedItemCB += OnSelect_Org;
 			for(int i = orgs.Length - 1; i >= 0; i--)
 			{
-				ListBoxItem sort = ListBoxItem.Create(m_ListItem, orgs[i].name);
-				sort.userData = orgs[i];
-				m_ListBox.AddItem(sort);
+				ListBoxItem item = ListBoxItem.Create(m_ListItem, orgs[i].name);
+				item.userData = orgs[i];
+				m_ListBox.AddItem(item);
 			}
 		}
 

@@ -25,9 +25,9 @@ namespace UserInterface.Dialogs
 			m_ListBox.onSelectedItemCB += OnSelect_Alias;
 			foreach(var user in aliases)
 			{
-				ListBoxItem sort = ListBoxItem.Create(m_ListItem, user.name);
-				sort.userData = user;
-				m_ListBox.AddItem(sort);
+				ListBoxItem item = ListBoxItem.Create(m_ListItem, user.name);
+				item.userData = user;
+				m_ListBox.AddItem(item);
 			}
 		}
 

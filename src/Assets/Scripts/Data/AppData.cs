@@ -89,10 +89,10 @@ namespace Data
 
 			if(imageData != null)
 			{
-				Texture2D text = new Texture2D(2, 2, TextureFormat.ARGB32, false);
-				text.LoadImage(imageData);
-				text.wrapMode = TextureWrapMode.Clamp;
-				return text;
+				Texture2D texture = new Texture2D(2, 2, TextureFormat.ARGB32, false);
+				texture.LoadImage(imageData);
+				texture.wrapMode = TextureWrapMode.Clamp;
+				return texture;
 			}
 			//On Error
 			return new Texture2D(512, 512);

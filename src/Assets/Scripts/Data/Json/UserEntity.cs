@@ -255,11 +255,11 @@ namespace Data.Json
                 int p1Index = p2Index - 1;
                 if (p1Index < 0)
                     p1Index = otherVertices.Length - 1;
-                Vector2 else1Start = otherVertices[p1Index];
-                Vector2 else1End = otherVertices[p2Index];
+                Vector2 otherStart = otherVertices[p1Index];
+                Vector2 otherEnd = otherVertices[p2Index];
 
-                if (Utility.MathUtility.LineSegmentToRectIntersect(else1Start, else1End, bounds))
-                    otherEntityLines.Add(new UserInterface.Generic.LineRendererUI.Line(else1Start, else1End, 0));
+                if (Utility.MathUtility.LineSegmentToRectIntersect(otherStart, otherEnd, bounds))
+                    otherEntityLines.Add(new UserInterface.Generic.LineRendererUI.Line(otherStart, otherEnd, 0));
             }
 
             for (int p2Index = 0; p2Index < vertices.Length; p2Index++)

@@ -187,11 +187,11 @@ namespace Utility
 
             delta.Normalize();
 
-            float angle = Vector3.Dot(pt - lineStart, delta);
+            float projection = Vector3.Dot(pt - lineStart, delta);
 
-            angle = Mathf.Clamp(angle, 0.0f, length);
+            projection = Mathf.Clamp(projection, 0.0f, length);
 
-            return lineStart + delta * angle;
+            return lineStart + delta * projection;
         }
 
         /// <summary>

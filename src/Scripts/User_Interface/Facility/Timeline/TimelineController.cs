@@ -333,9 +333,9 @@ namespace UserInterface.Facility.Timeline
             int year = GetYear(month, DateTime.Today.Day);
             int daysInMonth = DateTime.DaysInMonth(year, month);
 
-            foreach (Transform i in m_DayContainer)
+            foreach (Transform child in m_DayContainer)
             {
-                Destroy(i.gameObject);
+                Destroy(child.gameObject);
             }
             m_DayButtons.Clear();
 

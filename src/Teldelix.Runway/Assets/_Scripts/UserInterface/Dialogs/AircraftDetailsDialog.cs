@@ -169,12 +169,12 @@ namespace UserInterface.Dialogs
 
 		private void CalculateAircraftRevenue()
 		{
-			decimal revenueTotal;
-			if (!decimal.TryParse(m_InputAircraftRate.text, out revenueTotal))
-				revenueTotal = (decimal)m_UserAircraft.rate;
+			decimal aircraftRate;
+			if (!decimal.TryParse(m_InputAircraftRate.text, out aircraftRate))
+				aircraftRate = (decimal)m_UserAircraft.rate;
 
 			UserAircraft calculatedUserAircraft = new UserAircraft(m_UserAircraft);
-			calculatedUserAircraft.rate = (double)revenueTotal;
+			calculatedUserAircraft.rate = (double)aircraftRate;
 			m_InputAircraftRevenue.text = calculatedUserAircraft.GetRevenue().ToString("N0");
 		}
 
