@@ -50,9 +50,7 @@ namespace Scenes
         {
             if (UserProfile.currentUser.supervisorHasQuit)
             {
-                string UserName = PlayerPrefs.GetString("UserName");
-                string Password = m_Password;
-                Login(UserName, Password);
+                Login(PlayerPrefs.GetString("UserName"), m_Password);
                 UserProfile.currentUser.supervisorHasQuit = false;
             }
             UserProfile.currentUser.LogOut();

@@ -49,7 +49,7 @@ namespace Scenes
 
         private void Awake()
         {
-            Application.wantsToQuit += new Func<bool>(OnApplicationWantsToQuit);
+            Application.wantsToQuit += OnApplicationWantsToQuit;
 
             InitializeTabPositions();
 
@@ -171,7 +171,7 @@ namespace Scenes
 
         private void OnDestroy()
         {
-            Application.wantsToQuit -= new Func<bool>(OnApplicationWantsToQuit);
+            Application.wantsToQuit -= OnApplicationWantsToQuit;
         }
 
         public void OnClick_Tab(TabController tab)

@@ -43,7 +43,7 @@ namespace Systems.Collision
                         // finish path if we can close the loop 
                         if (edgePath.Count > 2)
                         {
-                            float distFromStart = (float)(pixel - edgePath[0]).magnitude;
+                            float distFromStart = (pixel - edgePath[0]).magnitude;
                             if (distFromStart <= 3.0f + 0.01f)
                             {
                                 break;

@@ -125,7 +125,7 @@ namespace UserInterface.Dialogs
 			}
 			if(area != 0)
 			{
-				m_InputObstacleRate.text = ((decimal)(actualRev / (decimal)area)).ToString("N2");
+				m_InputObstacleRate.text = (actualRev / (decimal)area).ToString("N2");
 			}
 			Refresh();
 			SaveLocally();

@@ -705,8 +705,6 @@ namespace Data.Json
 
         private void RecalculateInOutRange(DateTime date, DateTime? timeIn, DateTime? timeOut, int actionType)
         {
-            bool isHangar4Caster = User.UserProfile.currentUser.HasPermission(User.UserPermission.Hangar4caster);
-
             UserEntitySnapshot dateInSnapshotForDate = GetDateInSnapshotForDate(date);
             if (dateInSnapshotForDate == null)
                 return;

@@ -558,7 +558,7 @@ namespace UserInterface.Facility
 
         public void OnEndDrag(PointerEventData evData)
         {
-            userEntity.EntityChangeType = 3;
+            userEntity.EntityChangeType = UserEntity.MoveActionType;
 
             if (onPointerUpCB != null)
                 onPointerUpCB(this);

@@ -21,7 +21,7 @@ namespace UserInterface.Facility
 
         public string SaveNotes() {
             string json = ToJson();
-            Debug.LogWarning(json.ToString());
+            Debug.LogWarning(json);
             return json;
         }
 

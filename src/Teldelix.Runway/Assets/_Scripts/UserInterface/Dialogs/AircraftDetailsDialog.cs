@@ -248,7 +248,7 @@ namespace UserInterface.Dialogs
 				else
 				{
 					Debug.Log($"IN: {dtIn.Value}  OUT: {dtOut.Value}");
-					InfoDialog.Create($"{AppConstants.infoPrefix}Dates not changed.\n\nOut date must be later than In date.", "OK", (Action)null);
+					InfoDialog.Create($"{AppConstants.infoPrefix}Dates not changed.\n\nOut date must be later than In date.", "OK", null);
 				}
 			}
 			else if (dtIn != null)
